@@ -93,21 +93,19 @@ namespace PatchUtility.UnitTests
 		public void WriteProductManifestOnUnInstallTest()
 		{
 			_patchUtilityInstaller.WriteProductManifestInfo( _xmlFile, _productSuiteName, _productSuiteVersion, true );
-			File.Delete( Path.Combine( _sharedDir, "GL.dll" ) );
 
-			// Passing false does not remove anything: WriteProductManifestInfo never reads
-			// bIsInstall, so this runs the same path as the install test.
+			// the version-info files are still in place when the uninstall action runs
 			Boolean bSuccess = _patchUtilityInstaller.WriteProductManifestInfo( _xmlFile, _productSuiteName, _productSuiteVersion, false );
 			if ( bSuccess == false )
 			{
 				throw new Exception( "WriteProductManifestInfo failed.  Check log file." );
 			}
 
-			// the second run finds the suite and its products again; GL, whose file is gone, stays inactive
+			// the second run finds the suite and its products again and marks them inactive
 			Assert.That( new ProductManifest.ProductManifest( false ).Suites.Count, Is.EqualTo( 1 ) );
 			Suite suite = ReadSuite();
 			Assert.That( suite.Products.Count, Is.EqualTo( 2 ) );
-			Assert.That( suite.GetProduct( "AP" ).Active, Is.True );
+			Assert.That( suite.GetProduct( "AP" ).Active, Is.False );
 			Assert.That( suite.GetProduct( "GL" ).Active, Is.False );
 		}
 
@@ -135,17 +133,14 @@ namespace PatchUtility.UnitTests
 			installer.Context.Parameters["productVersion"] = _productSuiteVersion;
 			installer.Context.Parameters["SetActive"] = "true";
 			Hashtable state = new Hashtable();
-			if( bIsInstall )
-			{
-				installer.Install( state );
-				installer.Commit( state );
-			}
-			else
+			installer.Install( state );
+			installer.Commit( state );
+			if( false == bIsInstall )
 			{
 				installer.Uninstall( state );
 			}
 
-			Assert.That( ReadSuite().Products.Count, Is.EqualTo( 2 ) );
+			Assert.That( ReadSuite().Products.ConvertAll( product => product.Active ), Is.EqualTo( new[] { bIsInstall, bIsInstall } ) );
 		}
 	}
 }

@@ -337,13 +337,13 @@ namespace Sage.Services
 						// Fill in the product name and description.
 						product.ProductName = accountingApp.ScreenName;
 						product.ProductDescription = accountingApp.FullAppName;
-						// Active is reset on every run; a product whose version file is missing is
-						// marked inactive rather than removed.
+						// Active is reset on every run; a product whose version file is missing, or
+						// any product on uninstall, is marked inactive rather than removed.
 						product.Active = false;
 
 						// the accounting app was installed with the supplied version, and it is activation aware,
 						// update the product manifest
-						if( true == bFoundValidFile )
+						if( true == bFoundValidFile && true == bIsInstall )
 						{
 							// A newly created product is added to the suite only in this branch,
 							// so a new product without a version file is never written.
@@ -358,7 +358,7 @@ namespace Sage.Services
 
 							// Store the version that we are installing, even if it's not the real version.  At install time, the real version
 							// will not be known.
-							product.Version = string.Format( "{0}.{1}.{2}", versionOfProductSuite.Major, versionOfProductSuite.Minor, versionOfProductSuite.Build );
+							product.Version = string.Format( "{0}.{1}.{2}", versionOfProductSuite.Major, versionOfProductSuite.Minor, Math.Max( versionOfProductSuite.Build, 0 ) );
 							// FileVersion is logged as the raw string while CurrentVersion is
 							// built from the four numeric parts, and the two can differ.
 							WriteLogString(string.Format("File: {0}\t\t\tVersion Info: {1}", strFilePath, files.FileVersion));
@@ -467,7 +467,7 @@ namespace Sage.Services
 				string productVersion = this.Context.Parameters["productVersion"];
 				bool bIsActivationAware = Convert.ToBoolean(this.Context.Parameters["SetActive"]);
 
-				WriteProductManifestInfo( xmlPath, productSuiteName, productVersion, bIsActivationAware );
+				WriteProductManifestInfo( xmlPath, productSuiteName, productVersion, false );
 			}
 			catch( Exception ex )
 			{
