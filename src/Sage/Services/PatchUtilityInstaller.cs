@@ -350,18 +350,18 @@ namespace Sage.Services
 							product.Active = true;
 
 							// get the product version from the version info
-							FileVersionInfo files = System.Diagnostics.FileVersionInfo.GetVersionInfo(strFilePath);
+							FileVersionInfo fileVersionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(strFilePath);
 
 							// major, minor, build, revision
 							product.CurrentVersion = string.Format( "{0}.{1}.{2}.{3}", 
-								files.FileMajorPart, files.FileMinorPart, files.FileBuildPart, files.FilePrivatePart );
+								fileVersionInfo.FileMajorPart, fileVersionInfo.FileMinorPart, fileVersionInfo.FileBuildPart, fileVersionInfo.FilePrivatePart );
 
 							// Store the version that we are installing, even if it's not the real version.  At install time, the real version
 							// will not be known.
 							product.Version = string.Format( "{0}.{1}.{2}", versionOfProductSuite.Major, versionOfProductSuite.Minor, Math.Max( versionOfProductSuite.Build, 0 ) );
 							// FileVersion is logged as the raw string while CurrentVersion is
 							// built from the four numeric parts, and the two can differ.
-							WriteLogString(string.Format("File: {0}\t\t\tVersion Info: {1}", strFilePath, files.FileVersion));
+							WriteLogString(string.Format("File: {0}\t\t\tVersion Info: {1}", strFilePath, fileVersionInfo.FileVersion));
 
 							if( false == bFoundProduct )
 							{
