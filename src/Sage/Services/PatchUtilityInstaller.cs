@@ -180,7 +180,7 @@ namespace Sage.Services
 
 
 		/// <summary>
-		/// Returns the folder that contains the tsAccActivation.xml file. IE: Designer\WININST
+		/// Returns the folder that contains the AccActivation.xml file. IE: Designer\WININST
 		/// </summary>
 		/// <returns></returns>
 		private string GetAccActivationXmlDirectory()
